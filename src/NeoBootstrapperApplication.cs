@@ -15,6 +15,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using System.Xml.Linq;
+using StartupEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.StartupEventArgs;
+
+[assembly: BootstrapperApplication(typeof(NeoBootstrapperApp.NeoBootstrapperApplication))]
 
 namespace NeoBootstrapperApp
 {

@@ -76,7 +76,8 @@ namespace NeoBootstrapperApp.Deployment
             foreach (var str in strArr)
                 if (str.Contains(":"))
                 {
-                    var strArr2 = str.Split(new[] { ':' });
+                    // Split at the first colon only, so a value such as a URL keeps its own colons.
+                    var strArr2 = str.Split(new[] { ':' }, 2);
                     // Lines with an empty key or value part, such as a heading that ends in a
                     // colon, are dropped.
                     if (strArr2.Length > 1 && !string.IsNullOrEmpty(strArr2[0]) && !string.IsNullOrEmpty(strArr2[1]))

@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -55,7 +56,7 @@ namespace NeoBootstrapperApp
         /// <summary>
         /// Set only after this process passes the instance guard. The window's Closed handler
         /// checks it, so a process that did not take the mutex neither quits the engine nor
-        /// releases it.
+        /// releases it. ReleaseNamedObject clears it once the mutex is released.
         /// </summary>
         private static bool m_CanReleaseMutex;
         private static Mutex m_NamedObjectMutex;
@@ -103,7 +104,7 @@ namespace NeoBootstrapperApp
 
         /// <summary>
         /// The dispatcher captured here runs both the window and the silent event handlers until
-        /// InvokeShutdown or ExitAllFrames.
+        /// InvokeShutdown.
         /// </summary>
         protected override void Run()
         {
@@ -186,15 +187,16 @@ namespace NeoBootstrapperApp
                     view.Show();
                 }
 
-                // Blocks this thread until a handler shuts the dispatcher down or exits its
-                // frames.
+                // Blocks this thread until a handler shuts the dispatcher down.
                 Dispatcher.Run();
+                // The mutex belongs to this thread, so the unattended path releases it here.
+                ReleaseNamedObject();
             }
         }
 
         /// <summary>
         /// Also releases the mutex here, for a shutdown that does not go through the window's
-        /// Closed handler.
+        /// Closed handler or the end of Run.
         /// </summary>
         protected override void OnShutdown(ShutdownEventArgs args)
         {
@@ -204,8 +206,12 @@ namespace NeoBootstrapperApp
 
         private static void ReleaseNamedObject()
         {
-            if (m_NamedObjectMutex != null)
+            // Only a process that passed the guard owns the mutex, and it releases it once.
+            if (m_NamedObjectMutex != null && m_CanReleaseMutex)
+            {
+                m_CanReleaseMutex = false;
                 m_NamedObjectMutex.ReleaseMutex();
+            }
         }
 
         /// <summary>
@@ -323,9 +329,10 @@ namespace NeoBootstrapperApp
             var args = Environment.GetCommandLineArgs();
             if (args.Length > 1)   // Skip exe name
             {
-                // Arguments containing "burn." are dropped. The rest are joined with single
-                // spaces.
-                processInfo.Arguments = string.Join(" ", args.Where(x => x?.Contains("burn.") == false));
+                // Arguments containing "burn." are dropped. The rest are quoted, with backslashes
+                // before a quote doubled, so a value with spaces reaches the new process whole.
+                processInfo.Arguments = string.Join(" ", args.Skip(1).Where(x => x?.Contains("burn.") == false)
+                    .Select(x => "\"" + Regex.Replace(Regex.Replace(x, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\""));
             }
 
             Engine.Log(LogLevel.Verbose, "Process is RESTARTING with Administrative Privileges");
@@ -392,8 +399,9 @@ namespace NeoBootstrapperApp
                 }
 
                 Engine.Quit(EngineQuitResult);
-                // Lets Dispatcher.Run return so that Run exits.
-                Dispatcher.ExitAllFrames();
+                // Lets Dispatcher.Run return so that Run exits. This handler runs on the engine's
+                // thread, so the captured dispatcher is shut down.
+                Dispatcher.InvokeShutdown();
             };
 
             Error += (sender, args) =>

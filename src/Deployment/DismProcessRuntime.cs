@@ -31,49 +31,52 @@ namespace NeoBootstrapperApp.Deployment
 
         private string EnableNetFxOnline()
         {
-            var proc = CreateProcess();
+            using (var proc = CreateProcess())
+            {
+                proc.StartInfo.Arguments = EnableNetFx35OnlineArgument;
+                proc.StartInfo.RedirectStandardOutput = true;
+                proc.Start();
 
-            proc.StartInfo.Arguments = EnableNetFx35OnlineArgument;
-            proc.StartInfo.RedirectStandardOutput = true;
-            proc.Start();
+                // Output is read to the end before WaitForExit. Waiting first could stall once dism
+                // fills the redirected pipe.
+                string standardOutput = proc.StandardOutput.ReadToEnd();
 
-            // Output is read to the end before WaitForExit. Waiting first could stall once dism
-            // fills the redirected pipe.
-            string standardOutput = proc.StandardOutput.ReadToEnd();
+                proc.WaitForExit();
 
-            proc.WaitForExit();
-
-            return standardOutput;
+                return standardOutput;
+            }
         }
 
         private string EnableNetFxOffline(string path)
         {
-            Process proc = CreateProcess();
+            using (Process proc = CreateProcess())
+            {
+                proc.StartInfo.Arguments = CreateEnableOfflineArgument(path);
+                proc.StartInfo.RedirectStandardOutput = true;
+                proc.Start();
 
-            proc.StartInfo.Arguments = CreateEnableOfflineArgument(path);
-            proc.StartInfo.RedirectStandardOutput = true;
-            proc.Start();
+                string standardOutput = proc.StandardOutput.ReadToEnd();
 
-            string standardOutput = proc.StandardOutput.ReadToEnd();
+                proc.WaitForExit();
 
-            proc.WaitForExit();
-
-            return standardOutput;
+                return standardOutput;
+            }
         }
 
         private string LoadNetFx35FeatureInfo()
         {
-            Process proc = CreateProcess();
+            using (Process proc = CreateProcess())
+            {
+                proc.StartInfo.Arguments = NetFx35StateArgument;
+                proc.StartInfo.RedirectStandardOutput = true;
+                proc.Start();
 
-            proc.StartInfo.Arguments = NetFx35StateArgument;
-            proc.StartInfo.RedirectStandardOutput = true;
-            proc.Start();
+                string standardOutput = proc.StandardOutput.ReadToEnd();
 
-            string standardOutput = proc.StandardOutput.ReadToEnd();
+                proc.WaitForExit();
 
-            proc.WaitForExit();
-
-            return standardOutput;
+                return standardOutput;
+            }
         }
 
         private Process CreateProcess()

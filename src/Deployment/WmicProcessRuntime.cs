@@ -41,15 +41,16 @@ namespace NeoBootstrapperApp.Deployment
 
         public int LoadInstalledHotfixes()
         {
-            Process proc = CreateProcess();
+            using (Process proc = CreateProcess())
+            {
+                proc.StartInfo.Arguments = QuickFixEngineeringCommand;
 
-            proc.StartInfo.Arguments = QuickFixEngineeringCommand;
-
-            proc.Start();
-            // The parser reads stdout to the end before WaitForExit, which keeps the pipe from
-            // filling.
-            Parser = new WmicQfeParser(proc.StandardOutput);
-            proc.WaitForExit();
+                proc.Start();
+                // The parser reads stdout to the end before WaitForExit, which keeps the pipe from
+                // filling.
+                Parser = new WmicQfeParser(proc.StandardOutput);
+                proc.WaitForExit();
+            }
 
             return Parser.QfeInfoCollection.Count;
         }

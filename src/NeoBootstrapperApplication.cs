@@ -309,12 +309,12 @@ namespace NeoBootstrapperApp
         }
 
         /// <summary>
-        /// On the versions IsWindows81OrLater accepts, an unelevated process relaunches the
+        /// On the versions IsWindows8OrLater accepts, an unelevated process relaunches the
         /// original bundle with the "runas" verb and quits with 8.
         /// </summary>
         private void RestartIfNeeded()
         {
-            if (!IsWindows81OrLater) return;
+            if (!IsWindows8OrLater) return;
             if (!UacShieldRequired) return;
 
             // Path the bundle was originally launched from.
@@ -418,7 +418,7 @@ namespace NeoBootstrapperApp
             RestartRequired += OnSilentRestartRequired;
 
             // Enable Net Fx 3.5 optional component.
-            if (IsWindows81OrLater)
+            if (IsWindows8OrLater)
             {
                 Engine.Log(LogLevel.Verbose, "(Version >= Windows 8.1) Enabling Net Fx 3.5 Feature.");
                 var dism = new DismProcessRuntime();
@@ -478,7 +478,7 @@ namespace NeoBootstrapperApp
             get { return Command.Display != Display.Full; }
         }
 
-        private bool IsWindows81OrLater
+        private bool IsWindows8OrLater
         {
             get
             {
@@ -530,8 +530,8 @@ namespace NeoBootstrapperApp
         private XElement LoadApplicationData()
         {
             // The manifest file is expected in the same folder as this assembly.
-            string startupDll = Path.GetDirectoryName(GetType().Assembly.Location);
-            string path = Path.Combine(startupDll, "BootstrapperApplicationData.xml");
+            string assemblyFolder = Path.GetDirectoryName(GetType().Assembly.Location);
+            string path = Path.Combine(assemblyFolder, "BootstrapperApplicationData.xml");
 
             using (var reader = new StreamReader(path))
             {

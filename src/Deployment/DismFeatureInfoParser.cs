@@ -72,18 +72,18 @@ namespace NeoBootstrapperApp.Deployment
 
             // Splitting CR and LF separately leaves empty entries in between. They contain no
             // colon and are skipped.
-            var strArr = dismResultChunk.Split(new[] { '\r', '\n' });
-            foreach (var str in strArr)
-                if (str.Contains(":"))
+            var lines = dismResultChunk.Split(new[] { '\r', '\n' });
+            foreach (var line in lines)
+                if (line.Contains(":"))
                 {
                     // Split at the first colon only, so a value such as a URL keeps its own colons.
-                    var strArr2 = str.Split(new[] { ':' }, 2);
+                    var keyValue = line.Split(new[] { ':' }, 2);
                     // Lines with an empty key or value part, such as a heading that ends in a
                     // colon, are dropped.
-                    if (strArr2.Length > 1 && !string.IsNullOrEmpty(strArr2[0]) && !string.IsNullOrEmpty(strArr2[1]))
+                    if (keyValue.Length > 1 && !string.IsNullOrEmpty(keyValue[0]) && !string.IsNullOrEmpty(keyValue[1]))
                     {
                         // Dictionary.Add throws if the same key appears twice in the output.
-                        dict.Add(strArr2[0].Trim(), strArr2[1].Trim());
+                        dict.Add(keyValue[0].Trim(), keyValue[1].Trim());
                     }
                 }
 

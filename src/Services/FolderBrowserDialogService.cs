@@ -16,13 +16,13 @@ namespace NeoBootstrapperApp.Services
 
         public DialogResult ShowDialog(FolderBrowserHelper folderBrowserHelper)
         {
-            DialogResult dri = m_LazyDialog.Value.ShowDialog();
+            DialogResult result = m_LazyDialog.Value.ShowDialog();
 
             // A cancelled dialog or a null helper leaves the path untouched.
-            if (dri == DialogResult.OK && folderBrowserHelper != null)
+            if (result == DialogResult.OK && folderBrowserHelper != null)
                 folderBrowserHelper.SelectedPath = m_LazyDialog.Value.SelectedPath;
 
-            return dri;
+            return result;
         }
     }
 }

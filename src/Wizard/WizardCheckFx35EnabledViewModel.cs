@@ -37,9 +37,9 @@ namespace NeoBootstrapperApp.Wizard
             Task<string> featureInfoTask = processRuntime.LoadNetFx35FeatureInfoAsync();
             // If the DISM task faults, reading Result here rethrows, so parseTask faults and the
             // Wait below throws an AggregateException.
-            Task<bool> parseTask = featureInfoTask.ContinueWith(stdoutTextChunk =>
+            Task<bool> parseTask = featureInfoTask.ContinueWith(loadTask =>
                 {
-                    dismFeatureInfoParser.Parse(stdoutTextChunk.Result);
+                    dismFeatureInfoParser.Parse(loadTask.Result);
                     // The parsed key/value table is appended after the info message, so the page
                     // shows both.
                     this.WizardInfo = new StringBuilder(this.WizardInfo).AppendLine(dismFeatureInfoParser.GetKeyValueTable()).ToString();

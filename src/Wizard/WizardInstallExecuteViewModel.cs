@@ -260,18 +260,18 @@ namespace NeoBootstrapperApp.Wizard
         /// </summary>
         private void OnExecutePackageBegin(object sender, ExecutePackageBeginEventArgs executePackageBeginEventArgs)
         {
-            var packageType = string.Empty;
+            var packageName = string.Empty;
 
             // Without the property table, the package label stays empty instead of showing the id.
             if (NeoBootstrapperApplication.WixPackageProperties != null)
             {
                 // Known ids map to their stored name; unknown ids are shown as they are.
-                packageType = NeoBootstrapperApplication.WixPackageProperties.ContainsKey(executePackageBeginEventArgs.PackageId)
+                packageName = NeoBootstrapperApplication.WixPackageProperties.ContainsKey(executePackageBeginEventArgs.PackageId)
                                    ? NeoBootstrapperApplication.WixPackageProperties[executePackageBeginEventArgs.PackageId]
                                    : executePackageBeginEventArgs.PackageId;
             }
 
-            this.CurrentPackageInstalling = packageType;
+            this.CurrentPackageInstalling = packageName;
             this.CurrentPackageProgress = 0;
             this.IsWaitingToStart = false;
         }

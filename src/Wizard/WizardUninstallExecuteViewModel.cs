@@ -84,8 +84,8 @@ namespace NeoBootstrapperApp.Wizard
 
         private void HookupEvents()
         {
-            BootstrapperApp.ExecuteMsiMessage += MBootstrapperAppOnExecuteMsiMessage;
-            BootstrapperApp.ExecutePackageBegin += MBootstrapperAppOnExecutePackageBegin;
+            BootstrapperApp.ExecuteMsiMessage += OnExecuteMsiMessage;
+            BootstrapperApp.ExecutePackageBegin += OnExecutePackageBegin;
             // Progress is not tracked within a package. Begin sets the bar to indeterminate, and
             // complete jumps it to 100.
             BootstrapperApp.ExecutePackageComplete += (sender, args) =>
@@ -117,7 +117,7 @@ namespace NeoBootstrapperApp.Wizard
             }
         }
 
-        private void MBootstrapperAppOnExecutePackageBegin(object sender, ExecutePackageBeginEventArgs executePackageBeginEventArgs)
+        private void OnExecutePackageBegin(object sender, ExecutePackageBeginEventArgs executePackageBeginEventArgs)
         {
             string pkg = string.Empty;
             // Falls back to the raw package id when no display name is mapped. If the map itself
@@ -132,7 +132,7 @@ namespace NeoBootstrapperApp.Wizard
             ProgressIndeterminate = true;
         }
 
-        private void MBootstrapperAppOnExecuteMsiMessage(object sender, ExecuteMsiMessageEventArgs executeMsiMessageEventArgs)
+        private void OnExecuteMsiMessage(object sender, ExecuteMsiMessageEventArgs executeMsiMessageEventArgs)
         {
             MsiMessage = executeMsiMessageEventArgs.Message;
         }

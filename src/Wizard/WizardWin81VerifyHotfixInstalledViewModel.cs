@@ -30,8 +30,8 @@ namespace NeoBootstrapperApp.Wizard
             //see http://support.microsoft.com/kb/2872666 
             //http://en.wikipedia.org/wiki/List_of_Microsoft_Windows_versions
 
-            var miscDeploy = new WmicProcessRuntime();
-            var querySearchHotfixTask = miscDeploy.QueryHotfixIdInstalledAsync(hotfixId);
+            var processRuntime = new WmicProcessRuntime();
+            var querySearchHotfixTask = processRuntime.QueryHotfixIdInstalledAsync(hotfixId);
 
             // Runs on a pool thread. On success the OK text is appended below the current message;
             // otherwise the message is replaced outright.

@@ -519,9 +519,7 @@ namespace NeoBootstrapperApp
             foreach (XElement packageProperty in packageProperties)
             {
                 var package = packageProperty.Attribute("Package")?.Value;
-                var name = packageProperty.Attribute("DisplayName") != null
-                    ? packageProperty.Attribute("DisplayName")?.Value
-                    : string.Empty;
+                var name = packageProperty.Attribute("DisplayName")?.Value ?? string.Empty;
                 if (string.IsNullOrEmpty(package) == false && string.IsNullOrEmpty(name) == false)
                     WixPackageProperties.Add(package, name);
             }

@@ -87,7 +87,7 @@ namespace NeoBootstrapperApp.Deployment
             // A 32-bit process on 64-bit Windows is redirected from System32 to SysWOW64.
             // Sysnative reaches the native 64-bit dism instead.
             proc.StartInfo.FileName = System.Environment.Is64BitOperatingSystem 
-                                           ? string.Format(@"{0}\Sysnative\dism.exe", System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows)) 
+                                           ? CreateDismSysNativePath()
                                            : DismFileName;
             proc.StartInfo.UseShellExecute = false;
 

@@ -57,7 +57,7 @@ namespace NeoBootstrapperApp.Deployment
 
         private static Process CreateProcess()
         {
-            var proc = new Process
+            return new Process
                        {
                            StartInfo =
                                {
@@ -68,8 +68,6 @@ namespace NeoBootstrapperApp.Deployment
                                    Verb = "runas"
                                }
                        };
-
-            return proc;
         }
 
     }

@@ -99,7 +99,7 @@ namespace NeoBootstrapperApp.Deployment
 
         private static Tuple<string, string> SplitWmicInfoLine(string line)
         {
-            var sepIndex = line.IndexOfAny(new[] { '=' });
+            var sepIndex = line.IndexOf('=');
 
             // Lines without '=' give null, and the caller skips them.
             if (sepIndex < 0) return null; //empty line otherwise blow up
@@ -108,7 +108,7 @@ namespace NeoBootstrapperApp.Deployment
             sepIndex++;
             // Splitting on NewLine can leave a trailing CR, which is removed here, so
             // "HotFixID=KB123\r" yields "KB123". A key with nothing after '=' gets an empty value.
-            string value = line.Length > sepIndex ? line.Substring(sepIndex).TrimEnd(new[] {'\r'}) : string.Empty;
+            string value = line.Length > sepIndex ? line.Substring(sepIndex).TrimEnd('\r') : string.Empty;
 
             return new Tuple<string, string>(key, value);
         }

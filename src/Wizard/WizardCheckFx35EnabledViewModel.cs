@@ -22,8 +22,7 @@ namespace NeoBootstrapperApp.Wizard
         /// </summary>
         public Task<bool> CheckNetFx35EnabledAsync()
         {
-            var task = new Task<bool>(this.CheckNetFx35Enabled);
-            return task;
+            return new Task<bool>(this.CheckNetFx35Enabled);
         }
 
         private bool CheckNetFx35Enabled()

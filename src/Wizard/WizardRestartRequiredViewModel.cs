@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -37,7 +36,7 @@ namespace NeoBootstrapperApp.Wizard
 
                     //if the user has not invoked the reboot
                     if (!m_UserInvokedReboot)
-                        NeoBootstrapperApplication.Dispatcher.Invoke(new Action(QuitAndReboot));
+                        NeoBootstrapperApplication.Dispatcher.Invoke(QuitAndReboot);
 
                 }
             );
